@@ -44,6 +44,7 @@ namespace UnityEngine
         {
             var go = (GameObject)src.MemberwiseClone();
             go.components = new List<Component>();
+            go.isPrefab = false;
             map[src] = go;
             foreach (var comp in src.components)
             {

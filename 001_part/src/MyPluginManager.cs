@@ -44,7 +44,7 @@ public class MyPluginManager : MonoBehaviour {
 	void Start ()
 	{
 		
-		TorlaraSdk.Init ("YOUR_TORLARA_APP_KEY", false);
+		Torlara.Sdk.Init ("YOUR_TORLARA_APP_KEY", false);
 		
 		//+++++++++++++++++++++++++++++ Service init
 		// just connect, that's all
