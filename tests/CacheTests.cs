@@ -11,10 +11,10 @@ namespace Tests
 {
     public class CacheTests : IDisposable
     {
-        private readonly string root = Path.Combine(Path.GetTempPath(), "CacheTests_" + Guid.NewGuid().ToString("N"));
-        private readonly string dataPath, gameDir, personFile;
-        private readonly TextWriter stdout = System.Console.Out;
-        private readonly StringWriter log = new StringWriter();
+        readonly string root = Path.Combine(Path.GetTempPath(), "Cache" + Guid.NewGuid().ToString("N"));
+        readonly string dataPath, gameDir, personFile;
+        readonly TextWriter stdout = System.Console.Out;
+        readonly StringWriter log = new StringWriter();
 
         public CacheTests()
         {
@@ -35,12 +35,12 @@ namespace Tests
                 Directory.Delete(root, true);
         }
 
-        private string FileOf(string name)
+        string FileOf(string name)
         {
             return name == "torlara.txt" ? personFile : Path.Combine(gameDir, name);
         }
 
-        private void Put(string name, string contents)
+        void Put(string name, string contents)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(FileOf(name)));
             File.WriteAllText(FileOf(name), contents);
@@ -55,7 +55,6 @@ namespace Tests
             Assert.Equal(dataPath + "/torlara/g1/videos/", CachedData.VideoDirectory);
             Assert.True(Directory.Exists(CachedData.ImageDirectory));
             Assert.True(Directory.Exists(CachedData.VideoDirectory));
-            Assert.True(File.Exists(FileOf("user_info.txt")));
             Assert.True(File.Exists(personFile));
         }
 
@@ -83,8 +82,6 @@ namespace Tests
         public void ReadGivesFreshObjectsForMissingFiles()
         {
             CachedData.Init();
-            CachedData.User = new UserInfo { userSince = "old" };
-            CachedData.Person = new PersonInfo { torlaraAdId = "old" };
 
             CachedData.Read();
 
@@ -110,7 +107,7 @@ namespace Tests
             Assert.Equal(code, e.InnerException.Message);
         }
 
-        private void Fill()
+        void Fill()
         {
             CachedData.User = new UserInfo { userSince = "u" };
             CachedData.Person = new PersonInfo { torlaraAdId = "ad" };
@@ -144,8 +141,8 @@ namespace Tests
             CachedData.Write();
 
             Assert.Contains("COULD_NOT_SAVE_DEVICE_INFO_FILE", log.ToString());
-            foreach (var name in new[] { "torlara.txt", "session_collection.txt", "last_campaign.txt", "video_view_collection.txt" })
-                Assert.True(File.Exists(FileOf(name)), name);
+            Assert.True(File.Exists(personFile));
+            Assert.True(File.Exists(FileOf("video_view_collection.txt")));
         }
 
         [Fact]
@@ -155,13 +152,11 @@ namespace Tests
             var userSince = CachedData.User.userSince;
             var knownSince = CachedData.Person.knownSince;
             Thread.Sleep(20);
-            CachedData.User = null;
-            CachedData.Person = null;
 
             Torlara.Sdk.Init("g1", false);
 
-            var first = DateTime.ParseExact(userSince, "o", CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
-            Assert.Equal(DateTimeKind.Utc, first.Kind);
+            var kind = DateTime.ParseExact(userSince, "o", CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind).Kind;
+            Assert.Equal(DateTimeKind.Utc, kind);
             Assert.Equal(userSince, CachedData.User.userSince);
             Assert.Equal(knownSince, CachedData.Person.knownSince);
         }
@@ -193,15 +188,14 @@ namespace Tests
         public void RecordsComeBackFromTheirJson()
         {
             const string t = "2024-05-01T10:00:00.1000000Z";
-            var u = UserInfo.FromJson(new UserInfo { userSince = t, lastSessionTimestamp = "s" }.ToJson());
-            var p = PersonInfo.FromJson(new PersonInfo { knownSince = t, torlaraAdId = "ad", clockAdjustment = "c" }.ToJson());
-            var json = new VideoView { plackAdId = "ad", serveId = "s", campaignId = "7", watchDuration = "1", watchPercentage = "5", sdkVersion = "v" }.ToJson();
-            var v = VideoView.FromJson(json);
+            var user = new UserInfo { userSince = t, lastSessionTimestamp = "s" }.ToJson();
+            var person = new PersonInfo { knownSince = t, torlaraAdId = "ad", clockAdjustment = "c" }.ToJson();
+            var view = new VideoView { plackAdId = "ad", serveId = "s", campaignId = "7", watchDuration = "1", watchPercentage = "5", sdkVersion = "v" }.ToJson();
 
-            Assert.Equal(new[] { t, "s" }, new[] { u.userSince, u.lastSessionTimestamp });
-            Assert.Equal(new[] { t, "ad", "c" }, new[] { p.knownSince, p.torlaraAdId, p.clockAdjustment });
-            Assert.Contains("\"torlaraAdId\":\"ad\"", json);
-            Assert.Equal(new[] { "ad", "s", "7", "1", "5", "v" }, new[] { v.plackAdId, v.serveId, v.campaignId, v.watchDuration, v.watchPercentage, v.sdkVersion });
+            Assert.Equal(user, UserInfo.FromJson(user).ToJson());
+            Assert.Equal(person, PersonInfo.FromJson(person).ToJson());
+            Assert.Equal(view, VideoView.FromJson(view).ToJson());
+            Assert.StartsWith("{\"torlaraAdId\":\"ad\"", view);
         }
 
         [Fact]

@@ -202,8 +202,7 @@ public class InfRacer_Car4W : MonoBehaviour
     }
 
 	public void ApplyNOS(){
-		// StopNOS restores a multiplier of 1.0, which assumes the game manager treats boostSpeed
-		// as a speed multiplier.
+		// The game manager multiplies curSpeed by boostSpeed; StopNOS restores 1.0.
 		gameManager.boostSpeed = boostSpeed;
 		gameManager.TurnONNOSEffect ();
 	}
@@ -288,9 +287,9 @@ public class InfRacer_Car4W : MonoBehaviour
     void OnCollisionEnter(Collision col)
     {
 		foreach(ContactPoint contact in col.contacts) {
-			// One spark is made per contact, all at the first contact point, and each is parented
-			// to the car so it moves with it.
-			GameObject spark = (GameObject)Instantiate (CollisionSpark, col.contacts[0].point, CollisionSpark.transform.rotation);
+			// One spark is made at each contact point, and each is parented to the car so it moves
+			// with it.
+			GameObject spark = (GameObject)Instantiate (CollisionSpark, contact.point, CollisionSpark.transform.rotation);
 			spark.transform.parent = this.transform;
 		}
 

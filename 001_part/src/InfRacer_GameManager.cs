@@ -609,9 +609,9 @@ public class InfRacer_GameManager : MonoBehaviour {
         // While paused, frozen, or over, nothing below runs, so timers, score and distance stop.
         if (Time.timeScale == 0 || PanelPause.activeSelf || isGameOver) return;        
 
-        // accelFactor is between 0 and 1, so curSpeed ranges from 0 to speed. The displayed speed
-        // is curSpeed × 2.
-        curSpeed = speed * accelFactor;
+        // accelFactor is between 0 and 1 and boostSpeed is the nitro's multiplier (1 without it),
+        // so curSpeed ranges from 0 to speed × boostSpeed. The displayed speed is curSpeed × 2.
+        curSpeed = speed * accelFactor * boostSpeed;
 
         if(isReady)
         {
@@ -802,10 +802,12 @@ public class InfRacer_GameManager : MonoBehaviour {
 
     public void TurnONNOSEffect()
     {
+        vehScript.NOS.SetActive(true);
     }
 
     public void TurnOffNOSEffect()
     {
+        vehScript.NOS.SetActive(false);
     }    
 
     public void GameOver()
@@ -1353,7 +1355,7 @@ public class InfRacer_GameManager : MonoBehaviour {
         yield return new WaitForSeconds(2);
         PopupInfoPanel.GetComponent<Animator>().CrossFade("InfoBottomPanelDown", 1f);
         yield return new WaitForSeconds(2);
-        PopupInfoPanel.gameObject.SetActive(true);
+        PopupInfoPanel.gameObject.SetActive(false);
     }
 
     public void UpdateCloseCalls(Vector3 ccPos)
@@ -1371,8 +1373,7 @@ public class InfRacer_GameManager : MonoBehaviour {
 			} 
 			else if (DriverCam.activeSelf)
 			{
-				// The driver view still projects through the rear camera.
-				NotVerticalViewportPos = RearCam.GetComponent<Camera> ().WorldToViewportPoint (ccPos);
+				NotVerticalViewportPos = DriverCam.GetComponent<Camera> ().WorldToViewportPoint (ccPos);
 			} 
 			else
 			{
