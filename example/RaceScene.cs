@@ -304,8 +304,12 @@ public class RaceScene
             }
         }
         Steer(control, 0, false);
-        if (!IsOver) return;
-        // The result panel counts its coins up one a frame.
+        if (IsOver) CountCoins();
+    }
+
+    /// <summary>Runs frames while the result panel counts its coins up, one a frame.</summary>
+    public void CountCoins()
+    {
         for (string last = null; last != game.labelResCoinsEarned.text; )
         {
             last = game.labelResCoinsEarned.text;

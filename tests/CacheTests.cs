@@ -11,7 +11,7 @@ namespace Tests
 {
     public class CacheTests : IDisposable
     {
-        readonly string root = Path.Combine(Path.GetTempPath(), "Cache" + Guid.NewGuid().ToString("N"));
+        readonly string root = Path.Combine(Path.GetTempPath(), "Cache" + Guid.NewGuid());
         readonly string dataPath, gameDir, personFile;
         readonly TextWriter stdout = System.Console.Out;
         readonly StringWriter log = new StringWriter();
@@ -35,10 +35,7 @@ namespace Tests
                 Directory.Delete(root, true);
         }
 
-        string FileOf(string name)
-        {
-            return name == "torlara.txt" ? personFile : Path.Combine(gameDir, name);
-        }
+        string FileOf(string name) => name == "torlara.txt" ? personFile : Path.Combine(gameDir, name);
 
         void Put(string name, string contents)
         {
@@ -49,10 +46,10 @@ namespace Tests
         [Fact]
         public void InitPutsTheCacheUnderTheGameFolderAndThePersonFileTwoUp()
         {
-            Torlara.Sdk.Init("g1", false);
+            Torlara.Sdk.Init("g2", false);
 
-            Assert.Equal(dataPath + "/torlara/g1/images/", CachedData.ImageDirectory);
-            Assert.Equal(dataPath + "/torlara/g1/videos/", CachedData.VideoDirectory);
+            Assert.Equal(dataPath + "/torlara/g2/images/", CachedData.ImageDirectory);
+            Assert.Equal(dataPath + "/torlara/g2/videos/", CachedData.VideoDirectory);
             Assert.True(Directory.Exists(CachedData.ImageDirectory));
             Assert.True(Directory.Exists(CachedData.VideoDirectory));
             Assert.True(File.Exists(personFile));
