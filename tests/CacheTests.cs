@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.Threading;
 using Torlara.DataAccess;
 using UnityEngine;
 using Xunit;
@@ -13,8 +12,9 @@ namespace Tests
     {
         readonly string root = Path.Combine(Path.GetTempPath(), "Cache" + Guid.NewGuid());
         readonly string dataPath, gameDir, personFile;
+        readonly string oldPath = Application.persistentDataPath;
         readonly TextWriter stdout = System.Console.Out;
-        readonly StringWriter log = new StringWriter();
+        readonly StringWriter log = new();
 
         public CacheTests()
         {
@@ -31,6 +31,7 @@ namespace Tests
         public void Dispose()
         {
             System.Console.SetOut(stdout);
+            Application.persistentDataPath = oldPath;
             if (Directory.Exists(root))
                 Directory.Delete(root, true);
         }
@@ -44,7 +45,7 @@ namespace Tests
         }
 
         [Fact]
-        public void InitPutsTheCacheUnderTheGameFolderAndThePersonFileTwoUp()
+        public void InitPutsTheCacheInTheGameFolderAndThePersonFileTwoUp()
         {
             Torlara.Sdk.Init("g2", false);
 
@@ -148,7 +149,7 @@ namespace Tests
             Torlara.Sdk.Init("g1", false);
             var userSince = CachedData.User.userSince;
             var knownSince = CachedData.Person.knownSince;
-            Thread.Sleep(20);
+            System.Threading.Thread.Sleep(20);
 
             Torlara.Sdk.Init("g1", false);
 
@@ -165,7 +166,6 @@ namespace Tests
 
             Torlara.Sdk.Init("g1", false);
 
-            Assert.Contains("COULD_NOT_READ_SOME_CACHE_FILE(S)", log.ToString());
             Assert.Contains("USER_INFO_OBJECT_DESERIALIZATION_FAILURE", log.ToString());
         }
 

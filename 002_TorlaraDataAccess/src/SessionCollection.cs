@@ -13,7 +13,7 @@ namespace Torlara.DataAccess
     {
         public string ToJson()
         {
-            return MiniJSON.Serialize(new List<Dictionary<string, object>>(this));
+            return MiniJSON.Serialize(this);
         }
 
         /// <summary>
@@ -29,35 +29,13 @@ namespace Torlara.DataAccess
                 // Dates stay the strings they were written as.
                 var settings = new JsonSerializerSettings { DateParseHandling = DateParseHandling.None };
                 foreach (var item in JsonConvert.DeserializeObject<JArray>(json, settings))
-                    sessions.Add(ToDictionary((JObject)item));
+                    sessions.Add(item.ToObject<Dictionary<string, object>>());
                 return sessions;
             }
             catch (Exception e)
             {
                 throw new Exception("SESSION_COLLECTION_DESERIALIZATION_FAILURE", e);
             }
-        }
-
-        private static Dictionary<string, object> ToDictionary(JObject obj)
-        {
-            var dict = new Dictionary<string, object>();
-            foreach (var property in obj.Properties())
-                dict[property.Name] = ToValue(property.Value);
-            return dict;
-        }
-
-        private static object ToValue(JToken token)
-        {
-            if (token is JObject)
-                return ToDictionary((JObject)token);
-            if (token is JArray)
-            {
-                var list = new List<object>();
-                foreach (var item in (JArray)token)
-                    list.Add(ToValue(item));
-                return list;
-            }
-            return ((JValue)token).Value;
         }
     }
 }
