@@ -167,7 +167,6 @@ public class AndroidNotificationManager
 
 public class AN_PackageCheckResult
 {
-    public string packageName;
     public bool IsSucceeded;
 }
 
@@ -185,7 +184,7 @@ public class AndroidNativeUtility
 
     public void CheckIsPackageInstalled(string packageName)
     {
-        OnPackageCheckResult(new AN_PackageCheckResult { packageName = packageName, IsSucceeded = installed.Contains(packageName) });
+        OnPackageCheckResult(new AN_PackageCheckResult { IsSucceeded = installed.Contains(packageName) });
     }
 
     internal static void Reset()

@@ -19,12 +19,6 @@ namespace UnityEngine
             return !ReferenceEquals(o, null) && !o.destroyed;
         }
 
-        public static Object Instantiate(Object original)
-        {
-            var src = (GameObject)original;
-            return Instantiate(original, src.transform.position, src.transform.rotation);
-        }
-
         // Copies a GameObject with its children and components; references inside the copy point at the copy.
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
         {
@@ -119,10 +113,6 @@ namespace UnityEngine
         public Transform transform { get; internal set; }
         public bool activeSelf { get { return active; } }
         public bool activeInHierarchy { get { return active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); } }
-
-        public GameObject() : this("New Game Object")
-        {
-        }
 
         // A RectTransform among the types becomes the object's transform, as on Unity's UI objects.
         public GameObject(string name, params Type[] types)
