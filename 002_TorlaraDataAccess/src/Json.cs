@@ -16,10 +16,7 @@ namespace Torlara.Utils.Json
         /// </summary>
         public JsonObject(string json, int maxDepth, bool storeExcessLevels, bool strict)
         {
-            // This is JObject.Parse with dates left as the strings they were written as, so an
-            // ISO 8601 time reads back unchanged.
-            var settings = new JsonSerializerSettings { DateParseHandling = DateParseHandling.None };
-            obj = JsonConvert.DeserializeObject<JObject>(json, settings);
+            obj = MiniJSON.Deserialize<JObject>(json);
             if (obj == null)
                 throw new JsonReaderException("JSON_OBJECT_EXPECTED");
         }
@@ -44,6 +41,15 @@ namespace Torlara.Utils.Json
         public static string Serialize(object obj)
         {
             return JsonConvert.SerializeObject(obj);
+        }
+
+        /// <summary>
+        /// Parses json with dates left as the strings they were written as, so an ISO 8601 time
+        /// reads back unchanged.
+        /// </summary>
+        internal static T Deserialize<T>(string json)
+        {
+            return JsonConvert.DeserializeObject<T>(json, new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
         }
     }
 

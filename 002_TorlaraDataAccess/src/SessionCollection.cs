@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Torlara.Utils.Json;
 
@@ -26,9 +25,7 @@ namespace Torlara.DataAccess
             try
             {
                 var sessions = new SessionCollection();
-                // Dates stay the strings they were written as.
-                var settings = new JsonSerializerSettings { DateParseHandling = DateParseHandling.None };
-                foreach (var item in JsonConvert.DeserializeObject<JArray>(json, settings))
+                foreach (var item in MiniJSON.Deserialize<JArray>(json))
                     sessions.Add(item.ToObject<Dictionary<string, object>>());
                 return sessions;
             }

@@ -29,10 +29,7 @@ namespace Torlara.DataAccess
             try
             {
                 var views = new VideoViewCollection();
-                // Dates stay the strings they were written as: a date token would be written back
-                // reformatted before VideoView reads it.
-                var settings = new JsonSerializerSettings { DateParseHandling = DateParseHandling.None };
-                foreach (var item in JsonConvert.DeserializeObject<JArray>(json, settings))
+                foreach (var item in MiniJSON.Deserialize<JArray>(json))
                     views.Add(VideoView.FromJson(item.ToString(Formatting.None)));
                 return views;
             }
