@@ -379,7 +379,7 @@ namespace UnityEngine
         internal static List<GameObject> scene = new List<GameObject>();
         internal static int frameCount;
         static List<Action> later = new List<Action>();
-        static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
+        static readonly Dictionary<(Type, string, int), MethodInfo> methods = new Dictionary<(Type, string, int), MethodInfo>();
 
         /// <summary>An empty scene, cleared PlayerPrefs and the stand-ins as new.</summary>
         public static void Reset()
@@ -452,7 +452,7 @@ namespace UnityEngine
 
         internal static void Call(Component c, string name, params object[] args)
         {
-            var key = (c.GetType(), name + args.Length);
+            var key = (c.GetType(), name, args.Length);
             if (!methods.TryGetValue(key, out var m))
             {
                 for (var t = c.GetType(); m == null && t != null; t = t.BaseType)
