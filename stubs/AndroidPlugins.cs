@@ -1,6 +1,7 @@
 // Stand-ins for the game's Android plugins (AdMob, Google Play game services, local notifications,
 // native utility, Chartboost). No device or ad network is reached: each call keeps what it was asked,
-// and an installed-package check answers "not installed" unless a test's own call installs the package.
+// and an installed-package check answers on the next frame "not installed" unless a test's own call
+// installs the package.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -184,7 +185,8 @@ public class AndroidNativeUtility
 
     public void CheckIsPackageInstalled(string packageName)
     {
-        OnPackageCheckResult(new AN_PackageCheckResult { IsSucceeded = installed.Contains(packageName) });
+        var result = new AN_PackageCheckResult { IsSucceeded = installed.Contains(packageName) };
+        Engine.NextFrame(() => OnPackageCheckResult(result));
     }
 
     internal static void Reset()

@@ -91,6 +91,23 @@ namespace UnityEngine
             return Axis(0, 1, 0, y) * Axis(1, 0, 0, x) * Axis(0, 0, 1, z);
         }
 
+        // Degrees from 0 to 360, the inverse of Euler.
+        public Vector3 eulerAngles
+        {
+            get
+            {
+                var ex = Math.Asin(Math.Max(-1, Math.Min(1, 2 * (w * x - y * z))));
+                var ey = Math.Atan2(2 * (w * y + x * z), 1 - 2 * (x * x + y * y));
+                var ez = Math.Atan2(2 * (w * z + x * y), 1 - 2 * (x * x + z * z));
+                return new Vector3(Degrees(ex), Degrees(ey), Degrees(ez));
+            }
+        }
+
+        static float Degrees(double radians)
+        {
+            return (float)((radians * 180 / Math.PI + 360) % 360);
+        }
+
         static Quaternion Axis(float ax, float ay, float az, float degrees)
         {
             var half = degrees * (float)Math.PI / 360f;

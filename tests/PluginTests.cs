@@ -219,10 +219,13 @@ namespace Tests
         public void AnInstalledPartnerAppPaysOnceAndOneNotInstalledOpensItsStorePage()
         {
             AndroidNativeUtility.Install(GameData.appBundleIds[1]);
-            Run();
+            var scene = Run();
             var g = Garage();
 
+            // A second tap before the answer arrives pays no more.
             P.CheckAppInstalation(2);
+            P.CheckAppInstalation(2);
+            scene.Frame();
             Assert.Equal(10000, Coins);
             Assert.Equal("10000", g.labelTotCoins.text);
             Assert.False(g.appButtons[1].activeSelf);
@@ -230,6 +233,7 @@ namespace Tests
             Assert.Null(Application.openedURL);
 
             P.CheckAppInstalation(3);
+            scene.Frame();
             Assert.Equal("https://play.google.com/store/apps/details?id=" + GameData.appBundleIds[2], Application.openedURL);
             Assert.Equal(10000, Coins);
             Assert.True(g.appButtons[2].activeSelf);

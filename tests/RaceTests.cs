@@ -158,6 +158,11 @@ namespace Tests
             s.Frames(1);
             Assert.InRange(before - g.accelFactor, 0.0001f, braked / 10);
             Assert.False(s.Car.BrakeLight.activeSelf);
+
+            // On a turned car the body takes the car's heading as it pitches.
+            s.Car.transform.rotation = Quaternion.Euler(0, 10, 0);
+            for (int i = 0; i < 300; i++) g.OnAccelApplied();
+            Assert.InRange(s.Car.CarBody.transform.localRotation.eulerAngles.y, 9, 10.1f);
         }
         [Fact]
         public void SteeringByTiltAndTouchStopsAtTheRoadEdges()
@@ -168,6 +173,8 @@ namespace Tests
             Input.acceleration = new Vector3(0.5f, 0, 0);
             s.Frames(0.2f);
             Assert.True(s.Car.transform.position.x > -1.25f);
+            s.Frames(0.3f);
+            Assert.True(s.Car.CarBody.transform.localRotation.z > 0.01f);
             s.Frames(3);
             Assert.Equal(4.5f, s.Car.transform.position.x);
 
@@ -180,6 +187,7 @@ namespace Tests
             s.Frames(0.2f);
             Assert.True(s.Car.transform.position.x < 4.5f);
             Assert.True(s.Car.transform.rotation.y < 0);
+            Assert.True(s.Car.CarBody.transform.localRotation.z < -0.01f);
             s.Frames(3);
             Assert.Equal(-4.5f, s.Car.transform.position.x);
         }

@@ -42,7 +42,7 @@ public class InfRacer_Car4W : MonoBehaviour
 	public float minEngineSoundPitch = 0.75f;
 	public float maxEngineSoundPitch = 1.75f;
 
-	float sideSpringFactor;
+	float sideSpringFactor = 8.0f;
 	float roundedAccelValue;
 
 	float AccelerometerUpdateInterval = 1.0f / 60.0f;
@@ -185,8 +185,8 @@ public class InfRacer_Car4W : MonoBehaviour
             }
             else
             {                                
-                // localRotation.x and .y are quaternion components, not Euler angles, so only the
-                // z lean is eased toward zero here.
+                // localRotation.x and .y are quaternion components, not Euler angles, so used as
+                // degrees they ease the pitch and yaw back nearly level along with the z lean.
                 CarBody.transform.localRotation = Quaternion.Slerp(CarBody.transform.localRotation, Quaternion.Euler(CarBody.transform.localRotation.x, CarBody.transform.localRotation.y, 0), Time.deltaTime * sideSpringSpeed);                
 
                 isMovingLeft = false;

@@ -1152,7 +1152,7 @@ public class InfRacer_GameManager : MonoBehaviour {
 		accelFactor = Mathf.Lerp(accelFactor, 1, Time.deltaTime * power);
 		if (playerVeh) 
 		{
-			playerVeh.GetComponent<InfRacer_Car4W>().CarBody.transform.localRotation = Quaternion.Slerp(playerVeh.GetComponent<InfRacer_Car4W>().CarBody.transform.localRotation, Quaternion.Euler(-20, playerVeh.transform.localRotation.y, playerVeh.transform.localRotation.z), Time.deltaTime * 1);
+			playerVeh.GetComponent<InfRacer_Car4W>().CarBody.transform.localRotation = Quaternion.Slerp(playerVeh.GetComponent<InfRacer_Car4W>().CarBody.transform.localRotation, Quaternion.Euler(-20, playerVeh.transform.localRotation.eulerAngles.y, playerVeh.transform.localRotation.eulerAngles.z), Time.deltaTime * 1);
 			if (!InputControlButton.isBrakePressed && !isPC)
 			{
 				playerVeh.GetComponent<InfRacer_Car4W> ().TurnOffBrakeLights ();
@@ -1200,7 +1200,7 @@ public class InfRacer_GameManager : MonoBehaviour {
 		accelFactor = Mathf.Lerp(accelFactor, 0, Time.deltaTime * brakePower);
 		if (playerVeh)
 		{
-			playerVeh.GetComponent<InfRacer_Car4W>().CarBody.transform.localRotation = Quaternion.Slerp(playerVeh.GetComponent<InfRacer_Car4W>().CarBody.transform.localRotation, Quaternion.Euler(25, playerVeh.transform.localRotation.y, playerVeh.transform.localRotation.z), Time.deltaTime * 1);
+			playerVeh.GetComponent<InfRacer_Car4W>().CarBody.transform.localRotation = Quaternion.Slerp(playerVeh.GetComponent<InfRacer_Car4W>().CarBody.transform.localRotation, Quaternion.Euler(25, playerVeh.transform.localRotation.eulerAngles.y, playerVeh.transform.localRotation.eulerAngles.z), Time.deltaTime * 1);
 			if (!isPC)
 			{
 				playerVeh.GetComponent<InfRacer_Car4W> ().TurnOnBrakeLights ();

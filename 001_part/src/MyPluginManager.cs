@@ -275,6 +275,7 @@ public class MyPluginManager : MonoBehaviour {
 		
 		currentAppId = appId;
 		
+		AndroidNativeUtility.OnPackageCheckResult -= OnPackageCheckResult;
 		AndroidNativeUtility.OnPackageCheckResult += OnPackageCheckResult;
 		SA.Common.Pattern.Singleton<AndroidNativeUtility>.instance.CheckIsPackageInstalled(GameData.appBundleIds[currentAppId-1]);
 		
