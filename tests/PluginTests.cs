@@ -19,6 +19,7 @@ namespace Tests
             // Nested: the SDK puts its person file two folders above persistentDataPath.
             Application.persistentDataPath = dataPath = Path.Combine(root, "a", "b", "c");
             new RaceOptions().Save();
+            UnityEngine.Random.InitState(7);
         }
 
         public void Dispose()
