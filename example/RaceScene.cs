@@ -207,9 +207,9 @@ public class RaceScene
 
     static GameObject Traffic(int n, float speed)
     {
-        var t = Obj("Traffic" + n, null, typeof(Collider), typeof(InfRcaer_TrafficVeh));
+        var t = Obj("Traffic" + n, null, typeof(Collider), typeof(InfRacer_TrafficVeh));
         t.tag = "traffic_veh";
-        t.GetComponent<InfRcaer_TrafficVeh>().speed = speed;
+        t.GetComponent<InfRacer_TrafficVeh>().speed = speed;
         Engine.Prefab(t);
         return t;
     }

@@ -770,7 +770,7 @@ public class InfRacer_GameManager : MonoBehaviour {
                             if (i < 2)
                             {
                                 obj = Instantiate(TrafficVehs[jj], new Vector3(LanePoints[i], .15f, zPos + dz), Quaternion.Euler(0, 180, 0)) as GameObject;
-                                obj.GetComponent<InfRcaer_TrafficVeh>().SetDirection(1);//setting direction negative of the main cars                                
+                                obj.GetComponent<InfRacer_TrafficVeh>().SetDirection(1);//setting direction negative of the main cars                                
                             }
                             else
                             {
@@ -786,7 +786,7 @@ public class InfRacer_GameManager : MonoBehaviour {
                             else
                             {
                                 obj = Instantiate(TrafficVehs[jj], new Vector3(LanePoints[i], .15f, zPos + dz), Quaternion.Euler(0, 180, 0)) as GameObject;
-                                obj.GetComponent<InfRcaer_TrafficVeh>().SetDirection(1);//setting direction negative of the main cars    
+                                obj.GetComponent<InfRacer_TrafficVeh>().SetDirection(1);//setting direction negative of the main cars    
                             }
                         }
                     }

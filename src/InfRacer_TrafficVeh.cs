@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public class InfRcaer_TrafficVeh : MonoBehaviour
+public class InfRacer_TrafficVeh : MonoBehaviour
 {
     public float speed = 20f;
     // How far behind the player a car goes before it is removed.

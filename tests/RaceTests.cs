@@ -236,7 +236,7 @@ namespace Tests
             foreach (var c in cars)
             {
                 var dz = z[c] - c.transform.position.z;
-                var own = c.GetComponent<InfRcaer_TrafficVeh>().speed;
+                var own = c.GetComponent<InfRacer_TrafficVeh>().speed;
                 var expected = (s.game.curSpeed + (c.transform.rotation.y != 0 ? own : -own)) * RaceScene.Step;
                 Assert.Equal(expected, dz, 3);
             }
