@@ -180,7 +180,7 @@ public class MyPluginManager : MonoBehaviour {
 		banner1.Refresh ();
 	}
 	
-	private void BannerDestrouy() {
+	private void BannerDestroy() {
 		AndroidAdMob.Client.DestroyBanner (banner1.id);
 		banner1 = null;
 	}
@@ -306,15 +306,15 @@ public class MyPluginManager : MonoBehaviour {
 			AndroidInAppPurchaseManager.Client.RetrieveProducDetails();
 			
 			// We want retrieve product callback once, since we loaded product details
-			AndroidInAppPurchaseManager.ActionRetrieveProducsFinished += OnRetrieveProductsFinised;
+			AndroidInAppPurchaseManager.ActionRetrieveProducsFinished += OnRetrieveProductsFinished;
 		}
 		
 		Debug.Log ("Connection Responce: " + result.Response.ToString() + " " + result.Message);
 	}
 	
-	private static void OnRetrieveProductsFinised(BillingResult result) {
+	private static void OnRetrieveProductsFinished(BillingResult result) {
 		// Remove the handler, since we don't want to retrieve inventory every time product details are retrieved
-		AndroidInAppPurchaseManager.ActionRetrieveProducsFinished -= OnRetrieveProductsFinised;
+		AndroidInAppPurchaseManager.ActionRetrieveProducsFinished -= OnRetrieveProductsFinished;
 		
 		
 		//Checking Operation Result...
