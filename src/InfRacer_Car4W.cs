@@ -53,7 +53,7 @@ public class InfRacer_Car4W : MonoBehaviour
 	public GameObject LSkidEmitter;
 	public GameObject RSkidEmitter;
 
-	int playerControl = 1;
+	int playerControl = GameData.CONTROL_TILT_ID;
 	public GameObject LSparkEmitter;
 	public GameObject RSparkEmitter;
 	public GameObject CollisionSpark;

@@ -254,8 +254,8 @@ public class InfRacer_GameManager : MonoBehaviour {
         float[] updatedVehHandling = PlayerPrefsX.GetFloatArray(GameData.PREFS_VEH_HANDLING);
         myVehHandling = updatedVehHandling[(VehId - 1)];
 
-        float[] updateVehBraking = PlayerPrefsX.GetFloatArray(GameData.PREFS_VEH_BRAKE);
-        myVehBraking = updateVehBraking[(VehId - 1)];
+        float[] updatedVehBraking = PlayerPrefsX.GetFloatArray(GameData.PREFS_VEH_BRAKE);
+        myVehBraking = updatedVehBraking[(VehId - 1)];
         
         // Stats are scaled by a tenth of their value. For example, a speed stat of 5 adds 0.5 × 20
         // = 10 to the base speed of 80, giving 90. Power and brake use the same scaling with their
@@ -746,54 +746,49 @@ public class InfRacer_GameManager : MonoBehaviour {
     void AddTrafficObjects(float zPos)
     {
         int addedCount = 0;
-        bool isRamAdded = false;
         // One vehicle is spawned per lane, each placed at random 11.5 units behind to 133.5 units
         // ahead of zPos.
         for (int i = 0; i < LanePoints.Length; i++)
         {
-            bool isAddTraffic = true;
-            if (isAddTraffic)
+            if (addedCount < LanePoints.Length)
             {
-                if (addedCount < LanePoints.Length)
+                addedCount++;
+                float dz = -1.5f + UnityEngine.Random.Range(-10.0f, 135.0f);
+                int vehIndex = UnityEngine.Random.Range(0, TrafficVehs.Length);
+                GameObject obj;
+                if (dirType == InfiniteRacer_DirType.TwoWay)
                 {
-                    addedCount++;
-                    float dz = -1.5f + UnityEngine.Random.Range(-10.0f, 135.0f);
-                    int jj = UnityEngine.Random.Range(0, TrafficVehs.Length);
-                    GameObject obj;
-                    if (dirType == InfiniteRacer_DirType.TwoWay)
+                    if (isRightHandDriving)
                     {
-                        if (isRightHandDriving)
+                        // In two-way mode, lanes 0 and 1 are the oncoming ones for right-hand
+                        // driving and the same-way ones otherwise. Oncoming cars are turned
+                        // 180° and given direction 1.
+                        if (i < 2)
                         {
-                            // In two-way mode, lanes 0 and 1 are the oncoming ones for right-hand
-                            // driving and the same-way ones otherwise. Oncoming cars are turned
-                            // 180° and given direction 1.
-                            if (i < 2)
-                            {
-                                obj = Instantiate(TrafficVehs[jj], new Vector3(LanePoints[i], .15f, zPos + dz), Quaternion.Euler(0, 180, 0)) as GameObject;
-                                obj.GetComponent<InfRacer_TrafficVeh>().SetDirection(1);//setting direction negative of the main cars                                
-                            }
-                            else
-                            {
-                                obj = Instantiate(TrafficVehs[jj], new Vector3(LanePoints[i], .15f, zPos + dz), Quaternion.identity) as GameObject;
-                            }
+                            obj = Instantiate(TrafficVehs[vehIndex], new Vector3(LanePoints[i], .15f, zPos + dz), Quaternion.Euler(0, 180, 0)) as GameObject;
+                            obj.GetComponent<InfRacer_TrafficVeh>().SetDirection(1);//setting direction negative of the main cars                                
                         }
                         else
                         {
-                            if (i < 2)
-                            {
-                                obj = Instantiate(TrafficVehs[jj], new Vector3(LanePoints[i], .15f, zPos + dz), Quaternion.identity) as GameObject;
-                            }
-                            else
-                            {
-                                obj = Instantiate(TrafficVehs[jj], new Vector3(LanePoints[i], .15f, zPos + dz), Quaternion.Euler(0, 180, 0)) as GameObject;
-                                obj.GetComponent<InfRacer_TrafficVeh>().SetDirection(1);//setting direction negative of the main cars    
-                            }
+                            obj = Instantiate(TrafficVehs[vehIndex], new Vector3(LanePoints[i], .15f, zPos + dz), Quaternion.identity) as GameObject;
                         }
                     }
                     else
                     {
-                        obj = Instantiate(TrafficVehs[jj], new Vector3(LanePoints[i], .15f, zPos + dz), Quaternion.identity) as GameObject;
+                        if (i < 2)
+                        {
+                            obj = Instantiate(TrafficVehs[vehIndex], new Vector3(LanePoints[i], .15f, zPos + dz), Quaternion.identity) as GameObject;
+                        }
+                        else
+                        {
+                            obj = Instantiate(TrafficVehs[vehIndex], new Vector3(LanePoints[i], .15f, zPos + dz), Quaternion.Euler(0, 180, 0)) as GameObject;
+                            obj.GetComponent<InfRacer_TrafficVeh>().SetDirection(1);//setting direction negative of the main cars    
+                        }
                     }
+                }
+                else
+                {
+                    obj = Instantiate(TrafficVehs[vehIndex], new Vector3(LanePoints[i], .15f, zPos + dz), Quaternion.identity) as GameObject;
                 }
             }
         }
@@ -1365,24 +1360,24 @@ public class InfRacer_GameManager : MonoBehaviour {
             playerAudioSrcs[5].PlayOneShot(driverVoices[UnityEngine.Random.Range(0, driverVoices.Length)]);
             closeCalls++;
 
-            Vector2 NotVerticalViewportPos;            
+            Vector2 viewportPos;            
 
 			if (TopCam.activeSelf)
 			{
-				NotVerticalViewportPos = TopCam.GetComponent<Camera> ().WorldToViewportPoint (ccPos);
+				viewportPos = TopCam.GetComponent<Camera> ().WorldToViewportPoint (ccPos);
 			} 
 			else if (DriverCam.activeSelf)
 			{
-				NotVerticalViewportPos = DriverCam.GetComponent<Camera> ().WorldToViewportPoint (ccPos);
+				viewportPos = DriverCam.GetComponent<Camera> ().WorldToViewportPoint (ccPos);
 			} 
 			else
 			{
-				NotVerticalViewportPos = RearCam.GetComponent<Camera> ().WorldToViewportPoint (ccPos);
+				viewportPos = RearCam.GetComponent<Camera> ().WorldToViewportPoint (ccPos);
 			}
 
             // Converts viewport coordinates (0 to 1) into anchored canvas coordinates centred on
             // the middle. For example, x 0.75 on a 800-wide canvas gives 200.
-            Vector2 vecPos = new Vector2(((NotVerticalViewportPos.x * CanvasRect.sizeDelta.x) - (CanvasRect.sizeDelta.x * 0.5f)), (NotVerticalViewportPos.y * CanvasRect.sizeDelta.y) - (CanvasRect.sizeDelta.y * 0.5f));
+            Vector2 vecPos = new Vector2(((viewportPos.x * CanvasRect.sizeDelta.x) - (CanvasRect.sizeDelta.x * 0.5f)), (viewportPos.y * CanvasRect.sizeDelta.y) - (CanvasRect.sizeDelta.y * 0.5f));
 
             StartCoroutine(OnAndOffUIAfterDelay(TextCloseCalls, 0.8f, vecPos));
 
@@ -1433,13 +1428,13 @@ public class InfRacer_GameManager : MonoBehaviour {
         int selectedCtrl = PlayerPrefs.GetInt(GameData.PREFS_PLAYER_CONTROL_INF, GameData.CONTROL_TILT_ID);
         if(selectedCtrl == GameData.CONTROL_TILT_ID)
         {
-            vehScript.SetControl(1);
+            vehScript.SetControl(GameData.CONTROL_TILT_ID);
             PanelTilt.SetActive(true);
             PanelTouch.SetActive(false);
         }
         else if(selectedCtrl == GameData.CONTROL_TOUCH_ID)
         {
-            vehScript.SetControl(2);
+            vehScript.SetControl(GameData.CONTROL_TOUCH_ID);
             PanelTilt.SetActive(false);
             PanelTouch.SetActive(true);
         }
