@@ -62,23 +62,23 @@ namespace Torlara.DataAccess
         ///
         /// Throws Exception if VIDEO_VIEW_OBJECT_DESERIALIZATION_FAILURE error occurs.
         /// </summary>
-        /// <param name="j">String to deserialize</param>
+        /// <param name="json">String to deserialize</param>
         /// <returns>VideoView instance</returns>
-        public static VideoView FromJson(string j)
+        public static VideoView FromJson(string json)
         {
             // Any parse or lookup error is rethrown as VIDEO_VIEW_OBJECT_DESERIALIZATION_FAILURE
             // with the cause kept as the inner exception.
             try
             {
-                var json = new JsonObject(j, -2, false, false);
+                var j = new JsonObject(json, -2, false, false);
                 return new VideoView
                 {
-                    plackAdId = json.GetString("torlaraAdId"),
-                    campaignId = json.GetString("campaignId"),
-                    serveId = json.GetString("serveId"),
-                    watchDuration = json.GetString("watchDuration"),
-                    watchPercentage = json.GetString("watchPercentage"),
-                    sdkVersion = json.GetString("sdkVersion")
+                    plackAdId = j.GetString("torlaraAdId"),
+                    campaignId = j.GetString("campaignId"),
+                    serveId = j.GetString("serveId"),
+                    watchDuration = j.GetString("watchDuration"),
+                    watchPercentage = j.GetString("watchPercentage"),
+                    sdkVersion = j.GetString("sdkVersion")
                 };
             }
             catch (Exception e)
