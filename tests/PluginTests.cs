@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests
 {
-    // MyPluginManager's jobs through its own code on the plugin stand-ins, in the race scene the example builds.
+    // MyPluginManager through its own code on the plugin stand-ins, in the race scene the example builds.
     public class PluginTests : IDisposable
     {
         readonly string root = Path.Combine(Path.GetTempPath(), "PluginTests_" + Guid.NewGuid().ToString("N"));
